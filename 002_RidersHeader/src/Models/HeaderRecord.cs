@@ -1,0 +1,10 @@
+namespace Riders.Header.Models
+{
+    using Orchard.ContentManagement.Records;
+
+    public class HeaderRecord : ContentPartRecord
+    {
+        public virtual string VideoUrl { get; set; }
+        public virtual int Type { get; set; }
+    }
+}
