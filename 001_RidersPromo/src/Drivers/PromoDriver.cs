@@ -36,7 +36,7 @@ namespace Riders.Promo.Drivers
 
         protected override DriverResult Editor(PromoPart part, dynamic shapeHelper)
         {
-            var m = part.PartDefinition.Settings.GetModel<PromoSettings>();
+            var m = part.TypePartDefinition.Settings.GetModel<PromoSettings>();
             var vm = new PromoPartViewModel
             {
                 Header = part.Header,

@@ -4,11 +4,8 @@ namespace Riders.Header.Controllers
     using ImageResizer;
     using Orchard;
     using Orchard.Autoroute.Models;
-    using Orchard.Caching;
     using Orchard.ContentManagement;
-    using Orchard.ContentManagement.Aspects;
     using Orchard.Data;
-    using Orchard.Indexing;
     using Orchard.Localization;
     using Orchard.Localization.Services;
     using Orchard.Media.Models;

@@ -3,7 +3,6 @@ namespace Riders.Header.Drivers
     using System.Linq;
     using Models;
     using Orchard.ContentManagement.Drivers;
-    using Orchard.ContentManagement.Drivers.Coordinators;
     using Settings;
 
     public class HeaderDriver : ContentPartDriver<HeaderPart>
