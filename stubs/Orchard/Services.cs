@@ -67,7 +67,7 @@ namespace Orchard.Localization {
     public delegate LocalizedString Localizer(string text, params object[] args);
 
     public static class NullLocalizer {
-        public static Localizer Instance { get; } = (text, args) => new LocalizedString(args.Length == 0 ? text : string.Format(text, args));
+        public static Localizer Instance { get; } = (text, args) => new LocalizedString(string.Format(text, args));
     }
 }
 
@@ -164,38 +164,28 @@ namespace Orchard.UI.Resources {
     }
 
     public class ResourceDefinition {
-        private readonly string _basePath;
-        public ResourceDefinition(string type, string name, string basePath) { Type = type; Name = name; _basePath = basePath; }
-
-        public string Type { get; }
-        public string Name { get; }
+        public string Type { get; set; }
+        public string Name { get; set; }
         public string Url { get; private set; }
-        /// <summary>A relative URL is taken from the module's Scripts or Styles folder.</summary>
-        public ResourceDefinition SetUrl(string url) { Url = _basePath + url; return this; }
+        public ResourceDefinition SetUrl(string url) { Url = url; return this; }
     }
 
     public class ResourceManifest {
-        private readonly string _module;
-        public ResourceManifest(string module) { _module = module; }
-
         public List<ResourceDefinition> Resources { get; } = new List<ResourceDefinition>();
-        public ResourceDefinition DefineScript(string name) { return Define("script", name, "Scripts/"); }
-        public ResourceDefinition DefineStyle(string name) { return Define("stylesheet", name, "Styles/"); }
+        public ResourceDefinition DefineScript(string name) { return Define("script", name); }
+        public ResourceDefinition DefineStyle(string name) { return Define("stylesheet", name); }
 
-        private ResourceDefinition Define(string type, string name, string folder) {
-            var resource = new ResourceDefinition(type, name, "~/Modules/" + _module + "/" + folder);
+        private ResourceDefinition Define(string type, string name) {
+            var resource = new ResourceDefinition { Type = type, Name = name };
             Resources.Add(resource);
             return resource;
         }
     }
 
     public class ResourceManifestBuilder {
-        private readonly string _module;
-        public ResourceManifestBuilder(string module) { _module = module; }
-
         public List<ResourceManifest> Manifests { get; } = new List<ResourceManifest>();
         public ResourceManifest Add() {
-            var manifest = new ResourceManifest(_module);
+            var manifest = new ResourceManifest();
             Manifests.Add(manifest);
             return manifest;
         }
