@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Configuration;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.Routing;
@@ -22,6 +25,16 @@ namespace Riders.Tests
         public readonly Site Site = new Site { BaseUrl = "http://localhost", SiteCulture = "en-GB" };
         public readonly string Media = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
         public readonly IContainer Container;
+
+        static TestSite()
+        {
+            // System.Web takes the settings over once it starts, as in the site; here they are set in code.
+            VirtualPathUtility.ToAbsolute("~/", "/");
+            var settings = ConfigurationManager.AppSettings;
+            typeof(NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(settings, false);
+            settings["AWS_CND"] = "http://127.0.0.1:8080/Media";
+            settings["GEO_IP_URL"] = "http://127.0.0.1:18081/";
+        }
 
         public TestSite()
         {
@@ -49,13 +62,13 @@ namespace Riders.Tests
         public T Controller<T>(Action<Mock<HttpRequestBase>> setup = null, Dictionary<string, object> session = null) where T : Controller
         {
             var http = new Mock<HttpContextBase>();
-            var request = new Mock<HttpRequestBase>();
+            var request = new Mock<HttpRequestBase> { DefaultValue = DefaultValue.Mock };
             var response = new Mock<HttpResponseBase>();
             response.Setup(r => r.Cookies).Returns(new HttpCookieCollection());
             response.Setup(r => r.ApplyAppPathModifier(It.IsAny<string>())).Returns<string>(s => s);
             request.Setup(r => r.ApplicationPath).Returns("/");
             request.Setup(r => r.Url).Returns(new Uri("http://localhost/"));
-            request.Setup(r => r.ServerVariables).Returns(new System.Collections.Specialized.NameValueCollection());
+            request.Setup(r => r.ServerVariables).Returns(new NameValueCollection());
             request.Setup(r => r.Cookies).Returns(new HttpCookieCollection());
             if (setup != null) setup(request);
             http.Setup(h => h.Request).Returns(request.Object);

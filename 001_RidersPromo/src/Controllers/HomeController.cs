@@ -53,6 +53,7 @@ namespace Riders.Promo.Controllers
                 var settings = new ImageResizer.ResizeSettings(resizeSettings);
                 var job = new ImageResizer.ImageJob(file.InputStream, outStream, settings);
                 job.Build();
+                outStream.Position = 0;
 
                 _mediaService.UploadMediaFile(folder, imageMediaPath, outStream, false);
 

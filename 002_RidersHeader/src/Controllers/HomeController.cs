@@ -34,6 +34,7 @@ namespace Riders.Header.Controllers
         private readonly Riders.Local.Services.ILocalizableContentService _localizableContentService;
 
         private readonly string _root = ConfigurationManager.AppSettings["AWS_CND"];
+        private readonly string _serviceUrl = ConfigurationManager.AppSettings["GEO_IP_URL"] ?? ServiceUrl;
 
         public HomeController(IOrchardServices services, IMediaService mediaService, ICultureSelector cultureSelector, ICultureManager cultureManager, ILocalizationService localizationService, Riders.Local.Services.ILocalizableContentService localizableContentService)
         {
@@ -80,6 +81,7 @@ namespace Riders.Header.Controllers
                 var resizeSettings = new ResizeSettings(settings);
                 var imageJob = new ImageJob(input, output, resizeSettings);
                 imageJob.Build();
+                output.Position = 0;
 
                 _mediaService.UploadMediaFile(folder, mediaFileName, output, false);
 
@@ -125,7 +127,7 @@ namespace Riders.Header.Controllers
                 }
 
                 var ip = GetIpAddress(HttpContext);
-                var requestUrl = string.Format("{0}{1}?{2}", ServiceUrl, ip, Request.Url);
+                var requestUrl = string.Format("{0}{1}?{2}", _serviceUrl, ip, Request.Url);
                 var geoRequest = (System.Net.HttpWebRequest)(System.Net.WebRequest.Create(requestUrl));
                 var geoResponse = geoRequest.GetResponse();
                 var culture = "en-GB";
