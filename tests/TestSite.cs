@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Configuration;
-using System.IO;
-using System.Linq;
 using System.Reflection;
 using System.Web;
 using System.Web.Mvc;
@@ -19,16 +17,16 @@ using Orchard.Settings;
 
 namespace Riders.Tests
 {
-    /// <summary>The four modules composed by the host as the example site composes them, with a Page type.</summary>
+    /// <summary>The four modules composed by the host as the example site composes them, with its Page type.</summary>
     public class TestSite
     {
         public readonly Site Site = new Site { BaseUrl = "http://localhost", SiteCulture = "en-GB" };
-        public readonly string Media = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+        public readonly string Media = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString());
         public readonly IContainer Container;
 
         static TestSite()
         {
-            // System.Web takes the settings over once it starts, as in the site; here they are set in code.
+            // Once System.Web starts, the settings are its own, as in the site; the tests set them there.
             VirtualPathUtility.ToAbsolute("~/", "/");
             var settings = ConfigurationManager.AppSettings;
             typeof(NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(settings, false);
@@ -58,12 +56,13 @@ namespace Riders.Tests
             return item;
         }
 
-        /// <summary>A module controller on a faked request, which is also the work context's request.</summary>
+        /// <summary>A module controller on a faked request, which is also the work context's.</summary>
         public T Controller<T>(Action<Mock<HttpRequestBase>> setup = null, Dictionary<string, object> session = null) where T : Controller
         {
             var http = new Mock<HttpContextBase>();
             var request = new Mock<HttpRequestBase> { DefaultValue = DefaultValue.Mock };
             var response = new Mock<HttpResponseBase>();
+            var state = new Mock<HttpSessionStateBase>();
             response.Setup(r => r.Cookies).Returns(new HttpCookieCollection());
             response.Setup(r => r.ApplyAppPathModifier(It.IsAny<string>())).Returns<string>(s => s);
             request.Setup(r => r.ApplicationPath).Returns("/");
@@ -71,15 +70,12 @@ namespace Riders.Tests
             request.Setup(r => r.ServerVariables).Returns(new NameValueCollection());
             request.Setup(r => r.Cookies).Returns(new HttpCookieCollection());
             if (setup != null) setup(request);
+            session = session ?? new Dictionary<string, object>();
+            state.Setup(s => s[It.IsAny<string>()]).Returns<string>(k => session.ContainsKey(k) ? session[k] : null);
+            state.Setup(s => s.Add(It.IsAny<string>(), It.IsAny<object>())).Callback<string, object>((k, v) => session[k] = v);
             http.Setup(h => h.Request).Returns(request.Object);
             http.Setup(h => h.Response).Returns(response.Object);
-            if (session != null)
-            {
-                var state = new Mock<HttpSessionStateBase>();
-                state.Setup(s => s[It.IsAny<string>()]).Returns<string>(k => session.ContainsKey(k) ? session[k] : null);
-                state.Setup(s => s.Add(It.IsAny<string>(), It.IsAny<object>())).Callback<string, object>((k, v) => session[k] = v);
-                http.Setup(h => h.Session).Returns(state.Object);
-            }
+            http.Setup(h => h.Session).Returns(state.Object);
             Resolve<WorkContext>().HttpContext = http.Object;
             var controller = Resolve<T>();
             controller.ControllerContext = new ControllerContext(http.Object, new RouteData(), controller);
@@ -90,14 +86,14 @@ namespace Riders.Tests
         public static string Json(JsonResult result) { return new JavaScriptSerializer().Serialize(result.Data); }
     }
 
-    /// <summary>Stands for the page whose form is posted: binds from the given values.</summary>
+    /// <summary>The page whose form is posted, with the given field names and values.</summary>
     public class Updater : Controller, IUpdateModel
     {
-        public Updater(params string[] pairs)
+        public Updater(params string[] form)
         {
-            var form = new FormCollection();
-            for (var i = 0; i < pairs.Length; i += 2) form.Add(pairs[i], pairs[i + 1]);
-            ValueProvider = form;
+            var values = new FormCollection();
+            for (var i = 0; i < form.Length; i += 2) values.Add(form[i], form[i + 1]);
+            ValueProvider = values;
             ControllerContext = new ControllerContext(new Mock<HttpContextBase>().Object, new RouteData(), this);
         }
 

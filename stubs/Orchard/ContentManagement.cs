@@ -144,19 +144,16 @@ namespace Orchard.ContentManagement.Drivers {
     public abstract class DriverResult { }
 
     public class ContentShapeResult : DriverResult {
-        private readonly Func<dynamic> _factory;
-        private object _shape;
-
-        public ContentShapeResult(string shapeType, string module, Func<dynamic> factory) {
+        public ContentShapeResult(string shapeType, string module, dynamic shape) {
             ShapeType = shapeType;
             Module = module;
-            _factory = factory;
+            Shape = shape;
         }
 
         public string ShapeType { get; }
         /// <summary>The module whose driver made the shape, where its templates are.</summary>
         public string Module { get; }
-        public dynamic Shape { get { return _shape ?? (_shape = _factory()); } }
+        public dynamic Shape { get; }
     }
 
     public interface IContentPartDriver : IDependency {
@@ -176,7 +173,7 @@ namespace Orchard.ContentManagement.Drivers {
         protected virtual void Importing(TPart part, ImportContentContext context) { }
 
         protected ContentShapeResult ContentShape(string shapeType, Func<dynamic> factory) {
-            return new ContentShapeResult(shapeType, GetType().Assembly.GetName().Name, factory);
+            return new ContentShapeResult(shapeType, GetType().Assembly.GetName().Name, factory());
         }
 
         DriverResult IContentPartDriver.BuildDisplay(ContentItem item, string displayType, object shapeHelper) {
