@@ -66,7 +66,7 @@ namespace Riders.Tests
         {
             var json = Upload(module, "Heroes", PostImage);
             var name = Regex.Match(json, "\"" + nameKey + "\":\"([^\"]+)\"").Groups[1].Value;
-            Assert.EndsWith("_hero.png", name);
+            Assert.EndsWith("_hero.jpg", name);
             Assert.Contains("\"" + urlKey + "\":\"http://127.0.0.1:8080/Media/Heroes/" + name + "\"", json);
             using (var stored = Image.FromFile(Path.Combine(_site.Media, "Heroes", name)))
             {
@@ -156,7 +156,8 @@ namespace Riders.Tests
             _site.Site.SiteCulture = "en-US";
             TestSite.Json(_site.Controller<HeaderHome>().Signup("us" + email));
             Assert.Contains("us" + email, File.ReadAllText(Path.Combine(lists, "YOUR_CAMPAIGN_MONITOR_US_LIST_ID.txt")));
-            Assert.Contains("\"failed\":true,\"message\":\"Please enter a valid email address\"", TestSite.Json(_site.Controller<HeaderHome>().Signup("nobody")));
+            Assert.Equal("{\"failed\":true,\"message\":\"Please enter a valid email address\"}", TestSite.Json(_site.Controller<HeaderHome>().Signup("nobody")));
+            Assert.Equal("{\"failed\":true,\"message\":\"1 : Invalid email address\"}", TestSite.Json(_site.Controller<HeaderHome>().Signup(email + "\n")));
         }
     }
 }

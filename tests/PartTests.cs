@@ -165,8 +165,10 @@ namespace Riders.Tests
         [Fact]
         public void MainMenuEditor_Template()
         {
-            var shape = Shape(_site.Content.BuildEditor(_site.NewPage()), "Parts_MainMenu_Edit");
+            var page = _site.NewPage();
+            var shape = Shape(_site.Content.BuildEditor(page), "Parts_MainMenu_Edit");
             Assert.Equal("Parts/MainMenu", (string)shape.TemplateName);
+            Assert.Same(page.As<MainMenuPart>(), shape.Model);
         }
 
         [Fact]

@@ -39,7 +39,7 @@ namespace Riders.Promo.Controllers
                 if (!IsRelativeFolder(folder))
                     throw new ArgumentException("invalid folder", "folder");
 
-                var imageMediaPath = string.Format("{0}_{1}", Guid.NewGuid(), System.IO.Path.GetFileName(file.FileName));
+                var imageMediaPath = string.Format("{0}_{1}.jpg", Guid.NewGuid(), System.IO.Path.GetFileNameWithoutExtension(file.FileName));
                 var outStream = new System.IO.MemoryStream();
                 var resizeSettings = string.Format("width={0};height={1};format=jpg;mode=max", initialUploadWidth, initialUploadHeight);
 

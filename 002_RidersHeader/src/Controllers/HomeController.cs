@@ -65,7 +65,7 @@ namespace Riders.Header.Controllers
                     throw new ArgumentException("invalid folder name");
                 }
 
-                var mediaFileName = string.Format("{0}_{1}", Guid.NewGuid().ToString(), Path.GetFileName(f.FileName));
+                var mediaFileName = string.Format("{0}_{1}.jpg", Guid.NewGuid().ToString(), Path.GetFileNameWithoutExtension(f.FileName));
                 var input = f.InputStream;
 
                 var output = new MemoryStream();
@@ -308,7 +308,7 @@ namespace Riders.Header.Controllers
             try
             {
                 // simple email regex check
-                var regex = new Regex(@"\w+([-+.']\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*");
+                var regex = new Regex(@"^\w+([-+.']\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*$");
                 // add valid if email address
                 if (regex.IsMatch(email) && email.Length < 200)
                 {
@@ -335,7 +335,7 @@ namespace Riders.Header.Controllers
             catch (createsend_dotnet.CreatesendException ex)
             {
                 createsend_dotnet.ErrorResult er = (createsend_dotnet.ErrorResult)ex.Data["ErrorResult"];
-                throw new Exception(string.Format("{0} : {1}", er.Code, er.Message));
+                return HandelJsonError(new Exception(string.Format("{0} : {1}", er.Code, er.Message)));
             }
             catch (Exception ex)
             {
@@ -348,7 +348,7 @@ namespace Riders.Header.Controllers
             return new JsonResult
                         {
                             JsonRequestBehavior = JsonRequestBehavior.AllowGet,
-                            Data = new { failed = true, message = ex.Message, stack = ex.StackTrace }
+                            Data = new { failed = true, message = ex.Message }
                         };
         }
     }

@@ -13,7 +13,7 @@ namespace Riders.MainMenu.Drivers
 		{
 			return ContentShape("Parts_MainMenu_Edit", () =>
 			{
-				var model = new MainMenuPart();
+				var model = part;
 				return shapeHelper.EditorTemplate(TemplateName: "Parts/MainMenu", Model: model, Prefix: this.Prefix);
 			});
 		}
