@@ -5,7 +5,7 @@ using Riders.MainMenu.Models;
 
 namespace Riders.MainMenu.Drivers
 {
-	public class MainMeunDriver : ContentPartDriver<MainMenuPart>
+	public class MainMenuDriver : ContentPartDriver<MainMenuPart>
 	{
 		public Localizer T { get; set; }
 

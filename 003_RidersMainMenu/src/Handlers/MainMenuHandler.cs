@@ -7,9 +7,9 @@ using Orchard.ContentManagement.Handlers;
 
 namespace Riders.MainMenu.Handlers 
 {
-	public class MainMeunHandler : ContentHandler
+	public class MainMenuHandler : ContentHandler
 	{
-		public MainMeunHandler(IRepository<MainMenuRecord> repository)
+		public MainMenuHandler(IRepository<MainMenuRecord> repository)
 		{
 			// Lets Orchard load and save MainMenuRecord rows together with the content item.
 			Filters.Add(StorageFilter.For(repository));
