@@ -335,15 +335,15 @@ namespace Riders.Header.Controllers
             catch (createsend_dotnet.CreatesendException ex)
             {
                 createsend_dotnet.ErrorResult er = (createsend_dotnet.ErrorResult)ex.Data["ErrorResult"];
-                return HandelJsonError(new Exception(string.Format("{0} : {1}", er.Code, er.Message)));
+                return HandleJsonError(new Exception(string.Format("{0} : {1}", er.Code, er.Message)));
             }
             catch (Exception ex)
             {
-                return HandelJsonError(ex);
+                return HandleJsonError(ex);
             }
         }
 
-        public JsonResult HandelJsonError(Exception ex)
+        public JsonResult HandleJsonError(Exception ex)
         {
             return new JsonResult
                         {
