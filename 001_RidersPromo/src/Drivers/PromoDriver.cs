@@ -36,7 +36,7 @@ namespace Riders.Promo.Drivers
 
         protected override DriverResult Editor(PromoPart part, dynamic shapeHelper)
         {
-            var m = part.TypePartDefinition.Settings.GetModel<PromoSettings>();
+            var settings = part.TypePartDefinition.Settings.GetModel<PromoSettings>();
             var vm = new PromoPartViewModel
             {
                 Header = part.Header,
@@ -51,7 +51,7 @@ namespace Riders.Promo.Drivers
                 ShowVideo = part.ShowVideo,
                 ShowImage = part.ShowImage,
 
-                IncludeTextAndLink = m.IncludeTextAndLink
+                IncludeTextAndLink = settings.IncludeTextAndLink
             };
 
             return ContentShape("Parts_Promo_Edit",

@@ -56,8 +56,8 @@ namespace Riders.Header.Controllers
         {
             try
             {
-                var f = Request.Files[0];
-                if (f == null || f.ContentLength <= 0) throw new NullReferenceException("input file was null");
+                var file = Request.Files[0];
+                if (file == null || file.ContentLength <= 0) throw new NullReferenceException("input file was null");
 
                 if (string.IsNullOrEmpty(folder) || folder == "." || folder == ".." ||
                     folder.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
@@ -65,8 +65,7 @@ namespace Riders.Header.Controllers
                     throw new ArgumentException("invalid folder name");
                 }
 
-                var mediaFileName = string.Format("{0}_{1}.jpg", Guid.NewGuid().ToString(), Path.GetFileNameWithoutExtension(f.FileName));
-                var input = f.InputStream;
+                var mediaFileName = string.Format("{0}_{1}.jpg", Guid.NewGuid().ToString(), Path.GetFileNameWithoutExtension(file.FileName));
 
                 var output = new MemoryStream();
 
@@ -79,7 +78,7 @@ namespace Riders.Header.Controllers
                 }
 
                 var resizeSettings = new ResizeSettings(settings);
-                var imageJob = new ImageJob(input, output, resizeSettings);
+                var imageJob = new ImageJob(file.InputStream, output, resizeSettings);
                 imageJob.Build();
                 output.Position = 0;
 
@@ -119,8 +118,8 @@ namespace Riders.Header.Controllers
                 }
 
                 if (HttpContext.Session != null){
-                     object sc = HttpContext.Session[CookieValueName];
-                    if (sc != null)
+                     object sessionCulture = HttpContext.Session[CookieValueName];
+                    if (sessionCulture != null)
                     {
                         return Json (new  {iscookie = true});
                     }
@@ -128,7 +127,7 @@ namespace Riders.Header.Controllers
 
                 var ip = GetIpAddress(HttpContext);
                 var requestUrl = string.Format("{0}{1}?{2}", _serviceUrl, ip, Request.Url);
-                var geoRequest = (System.Net.HttpWebRequest)(System.Net.WebRequest.Create(requestUrl));
+                var geoRequest = System.Net.WebRequest.Create(requestUrl);
                 var geoResponse = geoRequest.GetResponse();
                 var culture = "en-GB";
                 string country;
@@ -170,10 +169,10 @@ namespace Riders.Header.Controllers
                     cultureCode = "en-US";
                 }
 
-                var RedirectUrl = GetReturnUrl(Services.WorkContext.HttpContext.Request);
+                var redirectUrl = GetReturnUrl(Services.WorkContext.HttpContext.Request);
                 if (_cultureManager.GetCurrentCulture(HttpContext) != cultureCode)
                 {
-                    RedirectUrl = LocalisedUrl(cultureCode);
+                    redirectUrl = LocalisedUrl(cultureCode);
                 }
 
                 var c = new HttpCookie(CookieName);
@@ -181,7 +180,7 @@ namespace Riders.Header.Controllers
                 c.Expires = DateTime.Now.AddYears(1);
                 Response.Cookies.Add(c);
 
-                return Json(new { result = true, culture = cultureCode, RedirectUrl = RedirectUrl });
+                return Json(new { result = true, culture = cultureCode, RedirectUrl = redirectUrl });
             }
             catch (Exception ex)
             {
@@ -325,9 +324,9 @@ namespace Riders.Header.Controllers
                         subscriber.Add(email, "", null, false);
                     }
 
-                    var oMessage = string.Format("<p><strong>Thank you for signing up to the Riders newsletter.</strong></p>\r\n\t\t\t\t\t\t<a href='{0}' class='button'><span>Riders news &amp; blog</span></a>", Url.Content("~/news-blog"));
+                    var message = string.Format("<p><strong>Thank you for signing up to the Riders newsletter.</strong></p>\r\n\t\t\t\t\t\t<a href='{0}' class='button'><span>Riders news &amp; blog</span></a>", Url.Content("~/news-blog"));
 
-                    return new JsonResult { Data = new { failed = false, message = oMessage } };
+                    return new JsonResult { Data = new { failed = false, message = message } };
                 }
 
                 throw new Exception("Please enter a valid email address");

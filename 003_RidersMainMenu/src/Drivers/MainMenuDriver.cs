@@ -13,8 +13,7 @@ namespace Riders.MainMenu.Drivers
 		{
 			return ContentShape("Parts_MainMenu_Edit", () =>
 			{
-				var model = part;
-				return shapeHelper.EditorTemplate(TemplateName: "Parts/MainMenu", Model: model, Prefix: this.Prefix);
+				return shapeHelper.EditorTemplate(TemplateName: "Parts/MainMenu", Model: part, Prefix: this.Prefix);
 			});
 		}
 
